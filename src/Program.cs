@@ -17,7 +17,7 @@ namespace cshapforJakaAPI
         static void Main(string[] args)
         {
             //机械臂ip地址
-            string ip = "192.168.2.138";
+            string ip = args.Length > 0 ? args[0] : "192.168.2.138";
 
             // 机械臂控制柜连接
             Console.WriteLine(jakaAPI.connectToServer(ip.ToCharArray()));
