@@ -12,7 +12,7 @@ namespace cshapforJakaAPI
     {
         /// <summary>
         /// Only the first four calls print their bool result. The later calls discard theirs, so
-        /// the run continues whatever they return.
+        /// the run continues whatever they return, but a failed inverse solution is not moved to.
         /// </summary>
         static void Main(string[] args)
         {
@@ -20,7 +20,7 @@ namespace cshapforJakaAPI
             string ip = args.Length > 0 ? args[0] : "192.168.2.138";
 
             // 机械臂控制柜连接
-            Console.WriteLine(jakaAPI.connectToServer(ip.ToCharArray()));
+            Console.WriteLine(jakaAPI.connectToServer((ip + "\0").ToCharArray()));
             // 机械臂上电
             Console.WriteLine(jakaAPI.power_on());
             // 机械臂使能
@@ -32,7 +32,7 @@ namespace cshapforJakaAPI
             double[] arr1 = { 0, 0, 94, 0, 0, 0 };
             // The offset is {x, y, z, rx, ry, rz}, here 94 mm along Z only. It is stored under id
             // 1, and the selectTcp call below must use that same id to make it the active tool.
-            jakaAPI.setTcp(arr1, 1, "new".ToCharArray());
+            jakaAPI.setTcp(arr1, 1, "new\0".ToCharArray());
             // 选择工具坐标系
             jakaAPI.selectTcp(1);
             // 设置碰撞灵敏度
@@ -50,29 +50,29 @@ namespace cshapforJakaAPI
             double[] jonitPos2 = { 1,1,1,1,1,1};
             // jointPos1 is the reference configuration for choosing a solution. The six solved
             // joint values are written into jonitPos2 in place, replacing the placeholder ones.
-            jakaAPI.getInvJointPos(endPos1, jointPos1, jonitPos2);
+            bool solved = jakaAPI.getInvJointPos(endPos1, jointPos1, jonitPos2);
             // Reads exactly six entries, so jonitPos2 must hold six joints.
             for (int i = 0; i < 6; i++)
                 Console.WriteLine(jonitPos2[i]);
-            // Drives the arm to the computed solution. The next step's file check still uses
-            // jointPos1 as its reference, not this new pose.
-            jakaAPI.jointMove(jonitPos2, 20);
+            // Drives the arm to the computed solution, if one was found. The next step's file check
+            // still uses jointPos1 as its reference, not this new pose.
+            if (solved)
+                jakaAPI.jointMove(jonitPos2, 20);
          
 
             //读取文件内容（轨迹文件）
-            var resStr = new System.Text.StringBuilder();
-            // The native side writes its text result into resStr. The buffer is passed with the
-            // StringBuilder's default capacity.
-            jakaAPI.checkFileData("trajHelix_1".ToCharArray(), jointPos1, resStr);
+            var resStr = new System.Text.StringBuilder(1024);
+            // The native side writes its text result into resStr, which must have room for all of it.
+            jakaAPI.checkFileData("trajHelix_1\0".ToCharArray(), jointPos1, resStr);
             // Prints whatever text the native call wrote into the builder.
             Console.WriteLine(resStr);
 
             // 加载轨迹文件
-            jakaAPI.loadDataFile("trajHelix_1".ToCharArray());
+            jakaAPI.loadDataFile("trajHelix_1\0".ToCharArray());
             // 运行轨迹文件
-            jakaAPI.playProgram("trajHelix_1".ToCharArray());
+            jakaAPI.playProgram("trajHelix_1\0".ToCharArray());
             // 运行状态
-            var rtnStr = new System.Text.StringBuilder();
+            var rtnStr = new System.Text.StringBuilder(1024);
             // Queried right after playProgram, so it reports the status at the moment the program
             // starts, not after it finishes.
             jakaAPI.getProgramSts(rtnStr);

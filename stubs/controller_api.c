@@ -49,11 +49,11 @@ static int yes(const char *answer)
     return answer && strcmp(answer, "1") == 0;
 }
 
-/* Copies a text answer into the caller's buffer, which has a StringBuilder's default capacity. */
+/* Copies a text answer, at most 255 bytes and its terminator, into the caller's buffer. */
 static void text(const char *answer, char *result)
 {
     if (answer)
-        snprintf(result, 16, "%s", answer);
+        strcpy(result, answer);
 }
 
 int connectToServer(const char *ip)

@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ArmSequence.Tests
@@ -39,6 +44,27 @@ namespace ArmSequence.Tests
             double[] expected = { -56.6552, 31.6668, -73.6882, 129.7605, 87.0557, 92.3096 };
             for (int i = 0; i < 6; i++)
                 Assert.Equal(expected[i], double.Parse(Controller.Value[4 + i], CultureInfo.InvariantCulture), 0.001);
+        }
+
+        [Fact]
+        public async Task FailedInverseSolutionIsNotMovedTo()
+        {
+            // A controller on 127.0.0.3 that refuses every command, the inverse solution among them.
+            var listener = new TcpListener(IPAddress.Parse("127.0.0.3"), 10001);
+            listener.Start();
+            var received = Task.Run(() =>
+            {
+                using var client = listener.AcceptTcpClient();
+                using var reader = new StreamReader(client.GetStream());
+                using var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                var lines = new List<string>();
+                for (string line; (line = reader.ReadLine()) != null; writer.WriteLine("0"))
+                    lines.Add(line);
+                return lines;
+            });
+            Run("127.0.0.3");
+            listener.Stop();
+            Assert.Single(await received, line => line.StartsWith("jointMove"));
         }
 
         [Fact]
