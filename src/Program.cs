@@ -47,17 +47,17 @@ namespace cshapforJakaAPI
             // 目标笛卡尔位姿
             double[] endPos1 = { 284.30492, -659.8863, -107.42032, -176.96703, -2.1403952, 121.03663 };
             // 逆解
-            double[] jonitPos2 = { 1,1,1,1,1,1};
+            double[] jointPos2 = { 1,1,1,1,1,1};
             // jointPos1 is the reference configuration for choosing a solution. The six solved
-            // joint values are written into jonitPos2 in place, replacing the placeholder ones.
-            bool solved = jakaAPI.getInvJointPos(endPos1, jointPos1, jonitPos2);
-            // Reads exactly six entries, so jonitPos2 must hold six joints.
+            // joint values are written into jointPos2 in place, replacing the placeholder ones.
+            bool solved = jakaAPI.getInvJointPos(endPos1, jointPos1, jointPos2);
+            // Reads exactly six entries, so jointPos2 must hold six joints.
             for (int i = 0; i < 6; i++)
-                Console.WriteLine(jonitPos2[i]);
+                Console.WriteLine(jointPos2[i]);
             // Drives the arm to the computed solution, if one was found. The next step's file check
             // still uses jointPos1 as its reference, not this new pose.
             if (solved)
-                jakaAPI.jointMove(jonitPos2, 20);
+                jakaAPI.jointMove(jointPos2, 20);
          
 
             //读取文件内容（轨迹文件）
