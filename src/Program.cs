@@ -29,10 +29,10 @@ namespace cshapforJakaAPI
             // 设置机械臂速度
             Console.WriteLine(jakaAPI.setSpeedRatio(0.5));
             // 设置工具坐标系：沿Z方向平移94mm
-            double[] arr1 = { 0, 0, 94, 0, 0, 0 };
+            double[] tcpOffset = { 0, 0, 94, 0, 0, 0 };
             // The offset is {x, y, z, rx, ry, rz}, here 94 mm along Z only. It is stored under id
             // 1, and the selectTcp call below must use that same id to make it the active tool.
-            jakaAPI.setTcp(arr1, 1, "new\0".ToCharArray());
+            jakaAPI.setTcp(tcpOffset, 1, "new\0".ToCharArray());
             // 选择工具坐标系
             jakaAPI.selectTcp(1);
             // 设置碰撞灵敏度
@@ -123,7 +123,7 @@ namespace cshapforJakaAPI
             public static extern bool clearError();
             // 设置工具坐标系，并自动绑定
             [DllImport("jakaAPI.dll", CallingConvention = CallingConvention.Cdecl)]
-            public static extern bool setTcp(double [] tcpBae, int id, char [] tcpName);
+            public static extern bool setTcp(double [] tcpOffset, int id, char [] tcpName);
             // 切换工具坐标系
             [DllImport("jakaAPI.dll", CallingConvention = CallingConvention.Cdecl)]
             public static extern bool selectTcp(int id);
