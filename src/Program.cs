@@ -131,8 +131,8 @@ namespace cshapforJakaAPI
             [DllImport("jakaAPI.dll", CallingConvention = CallingConvention.Cdecl)]
             public static extern bool setCollisionLevel(int level);
             // 获取碰撞灵敏度
-            [DllImport("jakaAPI.dll", EntryPoint = "getCollisionLevel", CallingConvention = CallingConvention.Cdecl)]
-            public static extern int getCollisionLevelr();
+            [DllImport("jakaAPI.dll", CallingConvention = CallingConvention.Cdecl)]
+            public static extern int getCollisionLevel();
             // 笛卡尔空间直线运动函数
             [DllImport("jakaAPI.dll", CallingConvention = CallingConvention.Cdecl)]
             public static extern bool end_move(double [] endPos, double speed = 20.0f);
